@@ -1,0 +1,8 @@
+namespace DRAVEVIO.Robotics.Dcl
+{
+    internal enum ReadMode
+    {
+        Forward = 0,
+        Backward = 1
+    };
+}
