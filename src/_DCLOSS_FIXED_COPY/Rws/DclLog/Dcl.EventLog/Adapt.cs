@@ -44,6 +44,9 @@ namespace DRAVEVIO.Robotics.Dcl
         [DllImport("AdaptEventLog.dll", EntryPoint = "GetLastErrorInfo")]
         internal static extern int GetLastErrorInfo(Int32 client, ref IntPtr refName);
 
+        [DllImport("AdaptEventLog.dll", EntryPoint = "GetAttribute", CharSet = CharSet.Unicode)]
+        internal static extern int GetAttribute(string url, string name, ref IntPtr refValue);
+
 
         [DllImport("coredll.dll", EntryPoint = "GetTickCount")]
         private static extern UInt32 GetTickCount();
