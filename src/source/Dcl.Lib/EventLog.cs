@@ -91,6 +91,7 @@ namespace DRAVEVIO.Robotics.Dcl
 
 			if (hr < 0)
 			{
+				Dispose();
 				NetTrace.Write("[Dcl.EventLog] AdtConnect FAILED (error code: {0:X})\n", hr);
 				Exceptions = new ReturnCodeRobAPI[1];
 				Exceptions[0] = ReturnCodeRobAPI.ENONEXISTENTNAME_IE;
