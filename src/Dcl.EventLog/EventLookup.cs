@@ -68,6 +68,14 @@ namespace DRAVEVIO.Robotics.Dcl
 
 		public static void Close()
 		{
+			if (_titles != null)
+			{
+				_titles.Dispose();
+				_titles = null;
+			}
+			_titleFiles = null;
+			_currlanguage = null;
+			_bInitialized = false;
 		}
 
 		#region EventLog text files (titles) for messages on Event Log Server Window are loaded to _titleFiles
