@@ -154,7 +154,7 @@ static int by_seqno(const void *a, const void *b)
 	return x < y ? -1 : x > y;
 }
 
-/* Reads the events of a domain (0: all), oldest first; returns their number, or -1. */
+/* Reads the events of a domain (0: all), oldest first; returns their number, or a failure code. */
 static int load(const char *path, uint32_t domain, Event **events)
 {
 	char line[2048];
@@ -163,7 +163,7 @@ static int load(const char *path, uint32_t domain, Event **events)
 	FILE *f = fopen(path, "r");
 	*events = NULL;
 	if (!f)
-		return -1;
+		return fail(ENONEXISTENTNAME_IE, "The event log %s does not exist.", path);
 	while (fgets(line, sizeof line, f))
 		if (parse(line, &e) && (domain == 0 || e.domain == domain)) {
 			if (n == size)
@@ -265,7 +265,7 @@ int Size(int32_t client, int32_t *size)
 	if (hr)
 		return hr;
 	if ((*size = load(path, domain, &events)) < 0)
-		return fail(ENONEXISTENTNAME_IE, "The event log %s does not exist.", path);
+		return *size;
 	free(events);
 	return 0;
 }
@@ -291,7 +291,7 @@ int ClearAll(int32_t client)
 /* Forward (0): the events after seqNo, oldest first; Backward (1): those before it, newest first. */
 int GetEvents(int32_t client, int32_t mode, uint32_t *seqNo, void **data, uint32_t *count, int32_t *size)
 {
-	char path[1024], *block;
+	char path[1024], *block = NULL;
 	uint32_t domain, i, k, n = 0, highest = 0;
 	size_t bytes = 0;
 	Event *events;
@@ -301,7 +301,7 @@ int GetEvents(int32_t client, int32_t mode, uint32_t *seqNo, void **data, uint32
 	if (hr)
 		return hr;
 	if ((all = load(path, domain, &events)) < 0)
-		return fail(ENONEXISTENTNAME_IE, "The event log %s does not exist.", path);
+		return all;
 	Event **picked = malloc((all + 1) * sizeof(Event *));
 	for (i = 0; i < (uint32_t)all && n < *count; i++) {
 		Event *e = mode == 0 ? &events[i] : &events[all - 1 - i];
@@ -312,12 +312,9 @@ int GetEvents(int32_t client, int32_t mode, uint32_t *seqNo, void **data, uint32
 		for (k = 0; k < picked[i]->nargs; k++)
 			if (picked[i]->kind[k] == 's')
 				bytes += (to_utf16(picked[i]->arg[k], NULL) + 1) * 2;
-	if (n && !(block = low_alloc(n * (sizeof(RobEvent) + MAX_ARGS * sizeof(RobArg)) + bytes))) {
-		free(picked);
-		free(events);
-		return fail(ERR_RMMP_ACCESS, "No memory below 2 GiB for %u events.", n);
-	}
-	if (n) {
+	if (n && !(block = low_alloc(n * (sizeof(RobEvent) + MAX_ARGS * sizeof(RobArg)) + bytes)))
+		hr = fail(ERR_RMMP_ACCESS, "No memory below 2 GiB for %u events.", n);
+	else if (n) {
 		RobEvent *out = (RobEvent *)block;
 		RobArg *args = (RobArg *)(out + n);
 		uint16_t *text = (uint16_t *)(args + n * MAX_ARGS);
@@ -325,13 +322,15 @@ int GetEvents(int32_t client, int32_t mode, uint32_t *seqNo, void **data, uint32
 			Event *e = picked[i];
 			out[i] = (RobEvent){ e->type, e->domain, e->number, e->nargs, (uint32_t)e->filetime, (uint32_t)(e->filetime >> 32), e->seqno, args };
 			for (k = 0; k < e->nargs; k++) {
-				float f = strtof(e->arg[k], NULL);
-				args[k].kind = e->kind[k] == 'f' ? 0 : e->kind[k] == 'i' ? 1 : 2;
-				if (args[k].kind == 0)
+				if (e->kind[k] == 'f') {
+					float f = strtof(e->arg[k], NULL);
+					args[k].kind = 0;
 					memcpy(&args[k].value, &f, 4);
-				else if (args[k].kind == 1)
+				} else if (e->kind[k] == 'i') {
+					args[k].kind = 1;
 					args[k].value = (uint32_t)strtol(e->arg[k], NULL, 10);
-				else {
+				} else {
+					args[k].kind = 2;
 					args[k].value = (uint32_t)(uintptr_t)text;
 					text += to_utf16(e->arg[k], text) + 1;
 				}
@@ -342,10 +341,10 @@ int GetEvents(int32_t client, int32_t mode, uint32_t *seqNo, void **data, uint32
 		*data = block;
 		*seqNo = highest;
 	}
-	*count = n;
+	*count = hr ? 0 : n;
 	free(picked);
 	free(events);
-	return 0;
+	return hr;
 }
 
 void FreeEvents(void *events, uint32_t count)

@@ -25,10 +25,11 @@ namespace DRAVEVIO.Robotics.Dcl
 		{
 			if (e is GeneralException)
 				throw e;
+			string name = SourceName(source);
 			string message = e.Message;
 			if (info != null)
 				message = string.Format("{0} ({1})", message, info);
-			throw new GeneralException(string.Format("{0}.{1}: {2}", SourceName(source), method, message), method, SourceName(source), e);
+			throw new GeneralException(string.Format("{0}.{1}: {2}", name, method, message), method, name, e);
 		}
 
 		/// <summary>
