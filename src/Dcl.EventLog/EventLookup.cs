@@ -244,6 +244,7 @@ namespace DRAVEVIO.Robotics.Dcl
 							{
 								_titles.Dispose();
 								_titles = null;
+								_currlanguage = null;
 							}
 
 							// Must set titlefiles to null to make sure the path to the title-

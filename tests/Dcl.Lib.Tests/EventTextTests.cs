@@ -41,7 +41,10 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 		{
 			try
 			{
+				EventLog.Init("en");
 				Assert.Throws<GeneralException>(delegate { EventLog.Init("xx"); });
+				EventLog.Init("en");
+				Assert.Equal("Network link WAN down", FirstEvent(EventLog.DomainType.Domain2).Title);
 			}
 			finally
 			{
@@ -78,6 +81,21 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 			Assert.True(loaded.Load(new BinaryReader(stream)));
 			Assert.Equal("<Title>Mode</Title>", loaded.GetText(EventLog.DomainType.Domain1, 10));
 			Assert.Equal("<Title>Other</Title>", loaded.GetText(EventLog.DomainType.Domain20, 7));
+
+			titles.AddText(1, 45, "<Title>Restart</Title>");
+			TextWriter console = Console.Out;
+			StringWriter shown = new StringWriter();
+			Console.SetOut(shown);
+			try
+			{
+				titles.Show(EventLog.DomainType.Domain1);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			Assert.Contains("Key: 10, Value: <Title>Mode</Title>", shown.ToString());
+			Assert.Contains("Key: 45, Value: <Title>Restart</Title>", shown.ToString());
 
 			Assert.False(new EventText(21).Load(new BinaryReader(new MemoryStream(stream.ToArray(), 0, 10))));
 			Assert.Throws<GeneralException>(delegate { titles.AddText(0, 1, "<Title>None</Title>"); });

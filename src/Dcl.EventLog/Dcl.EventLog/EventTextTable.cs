@@ -77,9 +77,9 @@ namespace DRAVEVIO.Robotics.Dcl
             try
             {
                 DclConsole.WriteLine("Show EventTextTable");
-                for (int i = 0; i < base.Count; i++)
+                foreach (System.Collections.DictionaryEntry entry in this)
                 {
-                    DclConsole.WriteLine("Key: {0}, Value: {1}", i, base[i]);
+                    DclConsole.WriteLine("Key: {0}, Value: {1}", entry.Key, entry.Value);
                 }
             }
             catch (System.Exception e)
