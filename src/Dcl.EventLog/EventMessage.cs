@@ -132,7 +132,7 @@ namespace DRAVEVIO.Robotics.Dcl
 			/// </summary>
 			/// <param name="msg">
 			/// </param>
-			public EventMessage(EventMessage msg) : this(msg.Type, msg.Domain, msg.Number, msg.Time, msg.Arguments)
+			public EventMessage(EventMessage msg) : this(msg.Type, msg.Domain, msg.Number, msg.Time, msg.Arguments, msg.SequenceNumber)
 		{}
 
 		#endregion	//Constructor

@@ -92,6 +92,7 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 				Assert.Equal(10, msg.Number);
 				Assert.Equal(new DateTime(2026, 12, 1, 7, 55, 0, DateTimeKind.Utc), msg.Time);
 				Assert.Equal("Auto", msg.Arguments[0]);
+				Assert.Equal(1, new EventMessage(msg).SequenceNumber);
 
 				Append("6|2|2|130|2026-12-01T08:01:30|s:LAN|i:1");
 				Append("7|3|1|10|2026-12-01T08:01:30|s:Auto");
@@ -104,9 +105,9 @@ namespace DRAVEVIO.Robotics.Dcl.Tests
 				Assert.Equal(2, msg.Arguments[0]);
 				Assert.Equal(81.5f, msg.Arguments[1]);
 
-				// As the code is written, GetEvents(false) drops the restart event and all after it.
+				// GetEvents(false) leaves out the events before a recent restart.
 				log.Domain = EventLog.DomainType.All;
-				Assert.Equal(new int[] { 1, 2 }, SeqNos(log.GetEvents(false)));
+				Assert.Equal(new int[] { 3, 4, 5, 6, 7 }, SeqNos(log.GetEvents(false)));
 			}
 		}
 

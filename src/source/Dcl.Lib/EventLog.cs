@@ -188,8 +188,12 @@ namespace DRAVEVIO.Robotics.Dcl
 										_evt = new StaticDelegate<EventHandler>();
 										_evt.Add(this, value);
 									}
-									catch (GeneralException)
+									catch (GeneralException e)
 									{ 
+										Adapt.Disconnect(_eventId);
+										_eventId = -1;
+										_dSub    = null;
+										ExceptionHelp.ReThrowException(this, "add " + EventNames.NewMsg, e);
 									}
 									catch (Exception e)
 									{
@@ -798,7 +802,7 @@ namespace DRAVEVIO.Robotics.Dcl
 					int restart = FindRestartEvent(eList, _maxTime);
 					if (restart >= 0)
 					{
-						eList.RemoveRange(restart, eList.Count - restart);
+						eList.RemoveRange(0, restart);
 					}
 				}
 			}
