@@ -392,7 +392,7 @@ namespace DRAVEVIO.Robotics.Dcl
 			try
 			{
 				msg = new Message(string.Empty, string.Empty);
-				bool eachFound = false;
+				bool found = false;
 
 				string sId = Id.ToString();
 				string sDomain = ((int)Domain).ToString();
@@ -411,12 +411,12 @@ namespace DRAVEVIO.Robotics.Dcl
 						_descrFiles[i].Max >= Id)
 					{
 						sPath = _descrFiles[i].Path;
-						eachFound = true;
+						found = true;
 						break;
 					}
 				}
 
-				if (eachFound == false)
+				if (found == false)
 				{
 					//searchs for the file that contains the Id and the domain
 					int iMax=0;
@@ -665,7 +665,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				StringBuilder sb = new StringBuilder();
 			
 				bool done = false;
-				string otherArg = String.Empty;
+				string ordinal = String.Empty;
 				while (reader.Read()) 
 				{
 					switch (reader.NodeType) 
@@ -674,8 +674,8 @@ namespace DRAVEVIO.Robotics.Dcl
 							// Find attribute "name".
 							if (reader.Name == "arg") 
 							{
-								otherArg = reader.GetAttribute("ordinal");
-								sb.Append(Args[int.Parse(otherArg) - 1]);
+								ordinal = reader.GetAttribute("ordinal");
+								sb.Append(Args[int.Parse(ordinal) - 1]);
 							}
 							else if(reader.Name == "ListHeader")
 							{
@@ -1126,8 +1126,8 @@ namespace DRAVEVIO.Robotics.Dcl
 						{
 							// Read the integer value of domain
 							// Return the text associated with element
-							string sEventType = r.GetAttribute("domain_no");
-							if (sEventType == string.Empty)
+							string sDomainNo = r.GetAttribute("domain_no");
+							if (sDomainNo == string.Empty)
 							{
 								NetTrace.Write("[Dcl.EventLog] EventLookup.GetDomains() domain_no attribute empty for the current domain-tag.\n");
 								throw new GeneralException(String.Format("GetDomains in EventLookup.cs. reader.GetAttribute returned empty string."), "GetDomains", "Dcl.Eventlog/EventLookup.cs");
@@ -1140,7 +1140,7 @@ namespace DRAVEVIO.Robotics.Dcl
 								if (r.Read() && r.NodeType == XmlNodeType.Text)
 									domainName = r.Value;								
 								
-								int domainNo = Convert.ToInt32(sEventType);
+								int domainNo = Convert.ToInt32(sDomainNo);
 						
 								EventLog.EventLogDomain domain = new EventLog.EventLogDomain((EventLog.DomainType)domainNo, domainName);
 								

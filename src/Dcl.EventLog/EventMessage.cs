@@ -326,7 +326,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		}
 
 		/// <summary>
-		/// Get the reader process number.
+		/// Get the domain of the event.
 		/// </summary>
 		public EventLog.DomainType Domain
 		{
