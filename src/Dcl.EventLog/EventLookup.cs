@@ -441,7 +441,7 @@ namespace DRAVEVIO.Robotics.Dcl
 						finally
 						{
 							if (fs != null)
-								((IDisposable)fs).Dispose();
+								fs.Dispose();
 						}
 
 						AddToDescrList(sPath, sDomain, Id, iMax, iMin);

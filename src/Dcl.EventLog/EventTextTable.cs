@@ -13,7 +13,7 @@ namespace DRAVEVIO.Robotics.Dcl
             string text;
             foreach (int i in this.Keys)
             {
-                text = (string)this[i];
+                text = this[i];
                 bw.Write(i);
                 bw.Write(text);
             }

@@ -957,7 +957,7 @@ namespace DRAVEVIO.Robotics.Dcl
 				long high    = ((long) robEvent.FTimeHigh) << 32;
 				long filetime  = robEvent.FTimeLow | high;
 				DateTime time = DateTime.FromFileTimeUtc(filetime);
-				EventLog.DomainType dom = (DomainType)(int)robEvent.Domain;
+				EventLog.DomainType dom = (DomainType) robEvent.Domain;
 				msg = new EventMessage(type, dom, (int) robEvent.Number,
 									time, arguments, robEvent.SeqNo);
 			}
@@ -996,8 +996,7 @@ namespace DRAVEVIO.Robotics.Dcl
 								ExceptionHelp.GenerateException("EventLog.cs", "GetArguments", "GetFloat failed"); 
 							break;
 						case RobArgType.Long:
-							int val = Marshal.ReadInt32(pArg);
-							args[i] = val;
+							args[i] = Marshal.ReadInt32(pArg);
 							break;
 						case RobArgType.String:
 							int strPtr = Marshal.ReadInt32(pArg);						
