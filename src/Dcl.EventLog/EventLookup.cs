@@ -225,7 +225,7 @@ namespace DRAVEVIO.Robotics.Dcl
 						NetTrace.Write("[Dcl.EventLookup] Load titles from cache - {0}\n", System.Environment.TickCount);
 						_titleFiles = new EventLogFiles();
 						_domainFiles = new EventLogFiles();
-						_titles = new EventText(21);
+						_titles = new EventText((int) EventLog.DomainType.NoOfDomains);
 						using (BinaryReader reader = new BinaryReader(System.IO.File.Open(@"\temp\elogcache\" + language, FileMode.Open)))
 						{
 							loadFromCache = _titles.Load(reader);
@@ -264,7 +264,7 @@ namespace DRAVEVIO.Robotics.Dcl
 								throw new GeneralException(String.Format("Number of title files = {0}.", titleFileCount), "Init", "Dcl.Eventlog/EventLookup.cs");
 							
 							// Read the titles.
-							_titles = new EventText(21);
+							_titles = new EventText((int) EventLog.DomainType.NoOfDomains);
 							if (LoadTitles() < 0)
 								throw new GeneralException(String.Format("EventLookup.LoadTitles returned error."), "Init", "Dcl.Eventlog/EventLookup.cs");
 
@@ -539,7 +539,7 @@ namespace DRAVEVIO.Robotics.Dcl
 							}
 							catch (GeneralException ge)
 							{
-								if (ge.HResult == -1073478141)
+								if (ge.HResult == FileSystem.FILE_NOT_FOUND)
 								{
 									//use english as fallback
 									sFilename = ExtractPath(ref reader, out sFullPath, "en");

@@ -11,7 +11,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		/// <summary>
 		/// The HResult of a GeneralException for a controller file that does not exist.
 		/// </summary>
-		private const int _fileNotFound = -1073478141;
+		internal const int FILE_NOT_FOUND = -1073478141;
 
 		public FileSystem()
 		{
@@ -48,7 +48,7 @@ namespace DRAVEVIO.Robotics.Dcl
 		{
 			string path = ConvertFilePath(source);
 			if (!File.Exists(path))
-				ExceptionHelp.GenerateException(this, "GetFileUsingPath", (ReturnCodeRobAPI) _fileNotFound, null, string.Format("The controller file '{0}' does not exist.", source));
+				ExceptionHelp.GenerateException(this, "GetFileUsingPath", (ReturnCodeRobAPI) FILE_NOT_FOUND, null, string.Format("The controller file '{0}' does not exist.", source));
 			try
 			{
 				File.Copy(path, destination, true);
